@@ -12,6 +12,8 @@ namespace PictureSetViewLite
 		public AboutDlg()
 		{
 			InitializeComponent();
+			label.Content = Properties.Resources.r_About;
+			label1.Content = "Version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 		}
 
 		/// <summary>

@@ -24,6 +24,9 @@ namespace PictureSetViewLite
 
 		public FilesDlg()
 		{
+			// The model is the DataContext before the XAML loads, so the lists are bound when the
+			// saved script is selected below.
+			this.DataContext = new FilesDlgModel();
 			InitializeComponent();
 
 			// Saved geometry is applied only when a size was stored. A zero width or height means
