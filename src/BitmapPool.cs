@@ -623,7 +623,7 @@ namespace PictureSetViewLite
 						{
 							if (!req.keep.Contains(n))
 							{
-								images[n].Dispose();
+								images[n]?.Dispose();
 								images.Remove(n);
 							}
 						}

@@ -258,12 +258,11 @@ namespace PictureSetViewLite
 
             ProgressOnTitle();
 
-            // calc draw window size
-            int w = (int)(gridMain.RenderSize.Width * magnifX);
-            // Height is scaled by magnifX like the width, so on a display whose vertical DPI
-            // differs from its horizontal DPI the requested height is off by DpiX/DpiY; magnifY is
-            // only used when converting back to screen coordinates.
-            int h = (int)(gridMain.RenderSize.Height * magnifX);
+            // calc draw window size; the jump dialog's worker thread also draws, and the grid can
+            // only be read on the UI thread
+            var renderSize = Dispatcher.Invoke(() => gridMain.RenderSize);
+            int w = (int)(renderSize.Width * magnifX);
+            int h = (int)(renderSize.Height * magnifY);
 
             // create bitmap stream
             int pageSaved = Prefs.data.page;
@@ -639,8 +638,9 @@ namespace PictureSetViewLite
                 }
                 if(String.Compare((string)((MenuItem)sender).Header,path,true) == 0)
                 {
-                    // Unlike OpenFileFresh, this keeps the current pageType and uses the page
+                    // Like OpenFileFresh, a new set starts with no pageType; the page is the one
                     // stored in the entry.
+                    pageType = PageType.NONE;
                     OpenFile((string)((MenuItem)sender).Header, page);
                     break;
                 }
