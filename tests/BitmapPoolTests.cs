@@ -13,10 +13,9 @@ public class BitmapPoolTests
 		string[] names = new string[pool.GetCount()];
 		for (int i = 0; i < names.Length; i++)
 		{
-			using (Bitmap bmp = pool.GetNth(i))
-			{
-				names[i] = (bmp.Width * 1000 + bmp.Height).ToString();
-			}
+			// The pool keeps and disposes the bitmaps it hands out.
+			Bitmap bmp = pool.GetNth(i);
+			names[i] = (bmp.Width * 1000 + bmp.Height).ToString();
 		}
 		return names;
 	}

@@ -37,7 +37,7 @@ static class Pictures
 		string dir = NewFolder();
 		for (int i = 0; i < kinds.Length; i++)
 		{
-			using (Bitmap bmp = kinds[i] == P ? Make(i, 60, 100) : Make(i, 200, 100))
+			using (Bitmap bmp = Make(i, kinds[i] == P ? 60 : 200, 100))
 			{
 				bmp.Save(Path.Combine(dir, i.ToString("00") + ".png"), ImageFormat.Png);
 			}
