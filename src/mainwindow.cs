@@ -258,11 +258,9 @@ namespace PictureSetViewLite
 
             ProgressOnTitle();
 
-            // calc draw window size; the jump dialog's worker thread also draws, and the grid can
-            // only be read on the UI thread
-            var renderSize = Dispatcher.Invoke(() => gridMain.RenderSize);
-            int w = (int)(renderSize.Width * magnifX);
-            int h = (int)(renderSize.Height * magnifY);
+            // calc draw window size
+            int w = (int)(gridMain.RenderSize.Width * magnifX);
+            int h = (int)(gridMain.RenderSize.Height * magnifY);
 
             // create bitmap stream
             int pageSaved = Prefs.data.page;
