@@ -272,19 +272,26 @@ namespace PictureSetViewLite
 		{
 			List<string> files = new List<string>();
 
-			foreach (string f in Directory.GetFiles(inPath))
+			try
 			{
-				if (HasImageExt(f))
+				foreach (string f in Directory.GetFiles(inPath))
 				{
-					files.Add(f);
+					if (HasImageExt(f))
+					{
+						files.Add(f);
+					}
+				}
+				if (withSubdirectory)
+				{
+					foreach (string d in Directory.GetDirectories(inPath))
+					{
+						files.AddRange(FetchFilePathList(d, withSubdirectory));
+					}
 				}
 			}
-			if (withSubdirectory)
+			catch (Exception)
 			{
-				foreach (string d in Directory.GetDirectories(inPath))
-				{
-					files.AddRange(FetchFilePathList(d, withSubdirectory));
-				}
+				// An unreadable folder adds no more pictures; the rest of the list stays.
 			}
 			return files;
 		}
@@ -300,17 +307,24 @@ namespace PictureSetViewLite
 			if (containerType == ContainerType.ZIP)
 			{
 				// Code page 932 decodes entry names stored in the archive's legacy encoding; the
-				// same encoding is used when loading, so names match for GetEntry.
-				using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
-				using (ZipArchive za = new ZipArchive(fs, ZipArchiveMode.Read, false, Encoding.GetEncoding(932)))
+				// same encoding is used when loading, so names match for GetEntry. A damaged archive
+				// gives an empty list.
+				try
 				{
-					foreach (ZipArchiveEntry zae in za.Entries)
+					using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+					using (ZipArchive za = new ZipArchive(fs, ZipArchiveMode.Read, false, Encoding.GetEncoding(932)))
 					{
-						if (HasImageExt(zae.FullName))
+						foreach (ZipArchiveEntry zae in za.Entries)
 						{
-							files.Add(zae.FullName);
+							if (HasImageExt(zae.FullName))
+							{
+								files.Add(zae.FullName);
+							}
 						}
 					}
+				}
+				catch (Exception)
+				{
 				}
 			}
 			return files;
@@ -450,9 +464,10 @@ namespace PictureSetViewLite
 									ZipArchiveEntry zae = za.GetEntry(files[n]);
 									if (zae != null)
 									{
-										Stream s = zae.Open();
-										bmp = new Bitmap(s);
-										s.Close();
+										using (Stream s = zae.Open())
+										{
+											bmp = new Bitmap(s);
+										}
 									}
 								}
 							}

@@ -127,9 +127,10 @@ namespace PictureSetViewLite
 				info.WorkingDirectory = FilesScriptItem.GetFilesScriptsPath();
 				info.StandardOutputEncoding = enc;
 				Process process = Process.Start(info);
-				// Output is read to the end before WaitForExit.
+				// The error stream is drained in the background, so a script that fills it cannot
+				// block while output is read to the end before WaitForExit.
+				process.BeginErrorReadLine();
 				string outStr = process.StandardOutput.ReadToEnd();
-				process.StandardError.ReadToEnd();
 				process.WaitForExit();
 				process.Close();
 				return outStr;

@@ -155,7 +155,9 @@ namespace PictureSetViewLite
 			} else {
 				// if set the page number suddenly, it seems screen not changed. so post the actor here.
 				pageAct.Post(new PageMessage() { method = PageMessage.Method.SET, page = pn });
-				if (false == jumpAct.IsWorking()) {
+				// A wake-up stays queued until the actor takes it, so a page set just after the
+				// actor's last check is still drawn.
+				if (false == jumpAct.HasCue()) {
 					jumpAct.Post("");
 				}
 			}

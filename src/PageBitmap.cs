@@ -230,6 +230,7 @@ namespace PictureSetViewLite
 				Graphics g = Graphics.FromImage(bitmap);
 				g.Clear(System.Drawing.Color.LightGray);
 				g.DrawImage(bm_src, 0, 0, w, h);
+				g.Dispose();
 				bitmap.Save(stream, ImageFormat.Bmp);
 				bitmap.Dispose();
 			}
@@ -318,6 +319,7 @@ namespace PictureSetViewLite
 			int w_right = (int)(rate * rate2 * bm_right.Width);
 			g.DrawImage(bm_left, 0, 0, w_left, h_left);
 			g.DrawImage(bm_right, w_left, 0, w_right, h_right);
+			g.Dispose();
 			MemoryStream stream = new MemoryStream();
 			bitmap.Save(stream, ImageFormat.Bmp);
 			stream.Seek(0, SeekOrigin.Begin);

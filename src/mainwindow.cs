@@ -245,8 +245,7 @@ namespace PictureSetViewLite
         {
             // Reentrancy guard: resizing, key repeat and menu clicks can all call DrawPicture
             // while a draw is in progress, and the nested call is dropped rather than queued. The
-            // flag is only cleared at the end of the method, so an exception in between leaves
-            // every later draw ignored.
+            // flag is cleared in finally, so a draw that throws does not block later draws.
             if (enterDrawPicture)
             {
                 return;
@@ -256,72 +255,78 @@ namespace PictureSetViewLite
                 enterDrawPicture = true;
             }
 
-            ProgressOnTitle();
-
-            // calc draw window size
-            int w = (int)(gridMain.RenderSize.Width * magnifX);
-            int h = (int)(gridMain.RenderSize.Height * magnifY);
-
-            // create bitmap stream
-            int pageSaved = Prefs.data.page;
-            PageBitmap pb = new PageBitmap(pageSaved, pageType);
-            MemoryStream bms = pb.GetPageBitmapStream(
-                pool, turn, w, h, Prefs.data.ltor, Prefs.data.single);
-
-            // fix jump dialog box page number
-            if (jumpDlg != null && bUiThread)
+            try
             {
-                jumpDlg.ChangePageNumber(pb.page);
-            }
+                ProgressOnTitle();
 
-            // draw picture on UI thread
-            Dispatcher.Invoke(() =>
-            {
-                // fix Window title
-                FixTitle(pb.page);
+                // calc draw window size
+                int w = (int)(gridMain.RenderSize.Width * magnifX);
+                int h = (int)(gridMain.RenderSize.Height * magnifY);
 
-                // The image is replaced when a new bitmap was produced, when there is nothing to
-                // show (which clears the view), or when the page changed. A null stream on an
-                // unchanged page leaves the current picture in place, e.g. when a turn past the
-                // last page is refused.
-                if (bms != null || !HasContentPool() || pb.page != pageSaved)
+                // create bitmap stream
+                int pageSaved = Prefs.data.page;
+                PageBitmap pb = new PageBitmap(pageSaved, pageType);
+                MemoryStream bms = pb.GetPageBitmapStream(
+                    pool, turn, w, h, Prefs.data.ltor, Prefs.data.single);
+
+                // fix jump dialog box page number
+                if (jumpDlg != null && bUiThread)
                 {
-                    BitmapSource bmsSource = null;
-                    if (bms != null)
-                    {
-                        BitmapImage bitmap = new BitmapImage();
-                        bitmap.BeginInit();
-                        bitmap.StreamSource = bms;
-                        bitmap.EndInit();
-                        if (Prefs.data.grayScale)
-                        {
-                            // Gray32Float gives a grayscale view without changing the decoded
-                            // source; turning grayScale off again simply shows the BitmapImage
-                            // itself.
-                            bmsSource = new FormatConvertedBitmap(bitmap, PixelFormats.Gray32Float, null, 0);
-                        }
-                        else
-                        {
-                            bmsSource = bitmap;
-                        }
-                    }
-                    imageMain.Source = bmsSource;
-                    FixPageNumber(pb.page);
+                    jumpDlg.ChangePageNumber(pb.page);
                 }
-            });
 
-            // save page number to prefs
-            if (pool != null)
-            {
-                // Fill runs after the UI update with the final page, so the pool prepares around
-                // the page actually shown rather than the requested one.
-                pool.Fill(pb.page);
+                // draw picture on UI thread
+                Dispatcher.Invoke(() =>
+                {
+                    // fix Window title
+                    FixTitle(pb.page);
+
+                    // The image is replaced when a new bitmap was produced, when there is nothing to
+                    // show (which clears the view), or when the page changed. A null stream on an
+                    // unchanged page leaves the current picture in place, e.g. when a turn past the
+                    // last page is refused.
+                    if (bms != null || !HasContentPool() || pb.page != pageSaved)
+                    {
+                        BitmapSource bmsSource = null;
+                        if (bms != null)
+                        {
+                            BitmapImage bitmap = new BitmapImage();
+                            bitmap.BeginInit();
+                            bitmap.StreamSource = bms;
+                            bitmap.EndInit();
+                            if (Prefs.data.grayScale)
+                            {
+                                // Gray32Float gives a grayscale view without changing the decoded
+                                // source; turning grayScale off again simply shows the BitmapImage
+                                // itself.
+                                bmsSource = new FormatConvertedBitmap(bitmap, PixelFormats.Gray32Float, null, 0);
+                            }
+                            else
+                            {
+                                bmsSource = bitmap;
+                            }
+                        }
+                        imageMain.Source = bmsSource;
+                        FixPageNumber(pb.page);
+                    }
+                });
+
+                // save page number to prefs
+                if (pool != null)
+                {
+                    // Fill runs after the UI update with the final page, so the pool prepares around
+                    // the page actually shown rather than the requested one.
+                    pool.Fill(pb.page);
+                }
+                Prefs.data.page = pb.page;
+                // pageType is carried into the next PageBitmap, so each turn depends on how the
+                // previous page was laid out; OpenFileFresh resets it to NONE for a new set.
+                pageType = pb.pageType;
             }
-            Prefs.data.page = pb.page;
-            // pageType is carried into the next PageBitmap, so each turn depends on how the
-            // previous page was laid out; OpenFileFresh resets it to NONE for a new set.
-            pageType = pb.pageType;
-            enterDrawPicture = false;
+            finally
+            {
+                enterDrawPicture = false;
+            }
         }
 
         private bool OpenFile(string path, int page)

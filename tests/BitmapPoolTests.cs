@@ -88,7 +88,7 @@ public class BitmapPoolTests
 	}
 
 	[Fact]
-	public void MissingOrEmptyPath_HasNoContentAndNothingToDraw()
+	public void MissingEmptyOrBrokenSet_HasNoContentAndNothingToDraw()
 	{
 		foreach (string path in new[] { "", Path.Combine(Pictures.NewFolder(), "gone") })
 		{
@@ -99,6 +99,14 @@ public class BitmapPoolTests
 			Assert.Null(new PageBitmap(0, PageType.NONE).GetPageBitmapStream(pool, PageTurnRequest.CURRENT, 800, 600, false, false));
 			pool.Join();
 		}
+
+		// A damaged archive opens with no pictures rather than ending the program.
+		string broken = Path.Combine(Pictures.NewFolder(), "broken.zip");
+		File.WriteAllText(broken, "not an archive");
+		BitmapPool bad = new BitmapPool(broken, false, false);
+		Assert.Equal(0, bad.GetCount());
+		Assert.Null(bad.GetNth(0));
+		bad.Join();
 	}
 
 	[Fact]
