@@ -9,10 +9,10 @@ namespace PictureSetViewLite
 	/// </summary>
 	public class Actor
 	{
-		private Queue<object> cue = new Queue<object>();
+		private Queue<object> queue = new Queue<object>();
 		private object res;
 		private Thread th;
-		private object cueLock = new object();
+		private object queueLock = new object();
 		private object resLock = new object();
 		private object sendLock = new object();
 		private bool working;
@@ -37,15 +37,15 @@ namespace PictureSetViewLite
 
 		public void Post(object msg)
 		{
-			lock (cueLock)
+			lock (queueLock)
 			{
-				cue.Enqueue(msg);
+				queue.Enqueue(msg);
 				// The pulse is sent only while the worker is parked in Receive, which sets working
 				// to false before waiting.
 				if (!working)
 				{
 					working = true;
-					Monitor.Pulse(cueLock);
+					Monitor.Pulse(queueLock);
 				}
 			}
 			Thread.Yield();
@@ -71,19 +71,19 @@ namespace PictureSetViewLite
 		public object Receive()
 		{
 			Thread.Yield();
-			lock (cueLock)
+			lock (queueLock)
 			{
 				// A single wait is enough because Post pulses only after enqueuing, so the queue
 				// is not empty on wake.
-				if (cue.Count == 0)
+				if (queue.Count == 0)
 				{
 					working = false;
-					Monitor.Wait(cueLock);
+					Monitor.Wait(queueLock);
 				}
 				// A new message clears any earlier stop request, so StopRequest only interrupts
 				// the message that is running.
 				stopRequest = false;
-				return cue.Dequeue();
+				return queue.Dequeue();
 			}
 		}
 
@@ -96,17 +96,17 @@ namespace PictureSetViewLite
 			}
 		}
 
-		public bool HasCue()
+		public bool HasQueue()
 		{
-			lock (cueLock)
+			lock (queueLock)
 			{
-				return (cue.Count > 0);
+				return (queue.Count > 0);
 			}
 		}
 
 		public bool IsWorking()
 		{
-			lock (cueLock)
+			lock (queueLock)
 			{
 				return working;
 			}
@@ -114,7 +114,7 @@ namespace PictureSetViewLite
 
 		public void StopRequest()
 		{
-			lock (cueLock)
+			lock (queueLock)
 			{
 				stopRequest = true;
 			}
@@ -122,7 +122,7 @@ namespace PictureSetViewLite
 
 		public bool IsStopRequested()
 		{
-			lock (cueLock)
+			lock (queueLock)
 			{
 				return stopRequest;
 			}

@@ -502,7 +502,7 @@ namespace PictureSetViewLite
 						ImagesActKeep(keep);
 
 						// if (to close zip entry stream)
-						if (!actor.HasCue())
+						if (!actor.HasQueue())
 						{
 							if (za != null)
 							{

@@ -157,7 +157,7 @@ namespace PictureSetViewLite
 				pageAct.Post(new PageMessage() { method = PageMessage.Method.SET, page = pn });
 				// A wake-up stays queued until the actor takes it, so a page set just after the
 				// actor's last check is still drawn.
-				if (false == jumpAct.HasCue()) {
+				if (false == jumpAct.HasQueue()) {
 					jumpAct.Post("");
 				}
 			}
