@@ -57,13 +57,13 @@ namespace PictureSetViewLite
                     new KeyGesture(Key.Space, ModifierKeys.Shift),
                 });
             uiNextOneCommand = CreateMenuCommand(
-                "prev",
+                "nextOne",
                 new KeyGesture[]
                 {
                     new KeyGesture(Key.Right, ModifierKeys.Shift),
                 });
             uiPrevOneCommand = CreateMenuCommand(
-                "prev",
+                "prevOne",
                 new KeyGesture[]
                 {
                     new KeyGesture(Key.Left, ModifierKeys.Shift),
@@ -126,7 +126,7 @@ namespace PictureSetViewLite
         {
             Trace.WriteLine("mainView_Loaded");
 
-            // get screen magnifing rate
+            // get screen magnifying rate
             WindowInteropHelper wih = new WindowInteropHelper(this);
             // The handle has to exist before Graphics.FromHwnd is called, which is why this runs
             // in Loaded rather than in the constructor.
@@ -409,7 +409,7 @@ namespace PictureSetViewLite
 
             // Entries have the form "path|page", e.g. "C:\sets\a.zip|12". The split on '|' works
             // because a '|' cannot appear in a Windows path.
-            string keep = Prefs.data.filePath + "|" + Prefs.data.page.ToString();
+            string entry = Prefs.data.filePath + "|" + Prefs.data.page.ToString();
             int newIndex = -1;
             StringCollection history = Prefs.data.history;
             for (int i = 0; i < history.Count; i++)
@@ -427,7 +427,7 @@ namespace PictureSetViewLite
             {
                 history.RemoveAt(newIndex);
             }
-            history.Insert(0, keep);
+            history.Insert(0, entry);
             // The history holds at most 16 entries, most recent first; the oldest entries are
             // dropped.
             while (history.Count > 16)
@@ -441,14 +441,14 @@ namespace PictureSetViewLite
             StringCollection history = Prefs.data.history;
             for (int i = 0; i < history.Count; i++)
             {
-                string[] keep = history[i].Split(new char[] { '|' });
-                if (String.Compare(keep[0], path, true) == 0)
+                string[] entry = history[i].Split(new char[] { '|' });
+                if (String.Compare(entry[0], path, true) == 0)
                 {
                     try
                     {
                         // A malformed or missing page part falls back to page 0. Without a '|'
-                        // keep[1] throws IndexOutOfRange, and the catch turns that into 0 as well.
-                        return Int32.Parse(keep[1]);
+                        // entry[1] throws IndexOutOfRange, and the catch turns that into 0 as well.
+                        return Int32.Parse(entry[1]);
                     }
                     catch (Exception)
                     {
@@ -539,7 +539,6 @@ namespace PictureSetViewLite
                 // A negative Y means the dialog was opened from the keyboard or menu; it is then
                 // centred vertically instead of placed at the mouse.
                 double ofsY = mousePoint.Y;
-                // handled command
                 if (mousePoint.Y < 0)
                 {
                     ofsY = gridMain.ActualHeight / 2;
@@ -622,17 +621,17 @@ namespace PictureSetViewLite
             StringCollection history = Prefs.data.history;
             for(int i = 0; i < history.Count; i++)
             {
-                string[] keep = history[i].Split(new char[] { '|' });
+                string[] entry = history[i].Split(new char[] { '|' });
                 string path = "";
                 int page = 0;
                 // An entry without a '|' keeps an empty path and therefore never matches the
                 // header of the clicked item.
-                if(keep.Length > 1)
+                if(entry.Length > 1)
                 {
-                    path = keep[0];
+                    path = entry[0];
                     try
                     {
-                        page = Int32.Parse(keep[1]);
+                        page = Int32.Parse(entry[1]);
                     }
                     catch(Exception)
                     {
@@ -650,7 +649,7 @@ namespace PictureSetViewLite
             }          
         }
 
-        private void OpenContextMen()
+        private void OpenContextMenu()
         {
             // create recently files menu
             MenuItem menuItemOpenRecent = ContextMenuFindName("menuItemOpenRecent");
@@ -717,7 +716,7 @@ namespace PictureSetViewLite
 
         private void ContextMenuCommand()
         {
-            OpenContextMen();
+            OpenContextMenu();
             ContextMenu.IsOpen = true;
         }
 
@@ -1026,7 +1025,7 @@ namespace PictureSetViewLite
 
         private void mainView_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            OpenContextMen();
+            OpenContextMenu();
         }
 
         private void menuItemLtoR_Click(object sender, RoutedEventArgs e)
