@@ -501,7 +501,7 @@ namespace PictureSetViewLite
 						}
 						ImagesActKeep(keep);
 
-						// if (to close zip entry stream)
+						// The archive is closed once no request is waiting.
 						if (!actor.HasQueue())
 						{
 							if (za != null)
@@ -519,15 +519,13 @@ namespace PictureSetViewLite
 				}
 			}
 
+			if (za != null)
 			{
-				if (za != null)
-				{
-					za.Dispose();
-				}
-				if (fs != null)
-				{
-					fs.Dispose();
-				}
+				za.Dispose();
+			}
+			if (fs != null)
+			{
+				fs.Dispose();
 			}
 		}
 

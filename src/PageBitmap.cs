@@ -24,7 +24,7 @@ namespace PictureSetViewLite
 
 		private bool isPortrait(int width, int height)
 		{
-			return (height > width ? true : false);
+			return height > width;
 		}
 
 		/// <summary>
@@ -284,8 +284,7 @@ namespace PictureSetViewLite
 			if (null == bm_src)
 				return null;
 
-			MemoryStream stream = GetMagnifiedBitmapStream(bm_src, width, height);
-			return stream;
+			return GetMagnifiedBitmapStream(bm_src, width, height);
 		}
 
 		/// <summary>
