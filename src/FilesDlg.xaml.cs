@@ -144,11 +144,11 @@ namespace PictureSetViewLite
 			FilesDlgModel model = (FilesDlgModel)this.DataContext;
 
 			Prefs.data.filesScriptIndex = cbSelectScript.SelectedIndex;
-			FilesScriptItem filesscriptItem = model.FilesScriptList[cbSelectScript.SelectedIndex];
+			FilesScriptItem scriptItem = model.FilesScriptList[cbSelectScript.SelectedIndex];
 
 			// Splits on '\n' only. Trim strips the '\r' of CRLF lines, and blank lines are
 			// skipped.
-			string[] fileList = RunScriptCommand(filesscriptItem.command, filesscriptItem.param, filesscriptItem.encoding).Split(new Char[] { '\n' });
+			string[] fileList = RunScriptCommand(scriptItem.command, scriptItem.param, scriptItem.encoding).Split(new Char[] { '\n' });
 			List<FileItem> newitems = new List<FileItem>();
 			int index = 0;
 			int cnt = 0;		// count of items added so far
@@ -157,15 +157,15 @@ namespace PictureSetViewLite
 				if (filepath.Length <= 0)
 					continue;
 
-				FileItem lwitem = new FileItem();
-				lwitem.Name = Path.GetFileName(filepath);
-				lwitem.path = filepath;
+				FileItem item = new FileItem();
+				item.Name = Path.GetFileName(filepath);
+				item.path = filepath;
 
 				// Compares against the open file ignoring case. If several lines match, the last
 				// one wins; if none match, index stays 0.
 				if (String.Compare(Prefs.data.filePath, filepath, StringComparison.CurrentCultureIgnoreCase) == 0)
 					index = cnt;		// the selected item
-				newitems.Add(lwitem);
+				newitems.Add(item);
 				cnt++;
 			}
 			model.FileItemList = newitems;

@@ -29,20 +29,18 @@ namespace PictureSetViewLite
 		{
 			// Scripts are found beside the running executable, not in the user's profile.
 			string exePath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-			string path = Path.Combine(exePath, "FilesScripts");
-			return path;
+			return Path.Combine(exePath, "FilesScripts");
 		}
 
-		static private string GetSettingFilePath()
+		static private string GetFilesScriptsDefPath()
 		{
-			string path = Path.Combine(GetFilesScriptsPath(), "FilesScriptsDef.xml");
-			return path;
+			return Path.Combine(GetFilesScriptsPath(), "FilesScriptsDef.xml");
 		}
 
 		static public List<FilesScriptItem> LoadFilesScriptsDef()
 		{
-			List<FilesScriptItem> l = new List<FilesScriptItem>();
-			string path = GetSettingFilePath();
+			List<FilesScriptItem> items = new List<FilesScriptItem>();
+			string path = GetFilesScriptsDefPath();
 			if (File.Exists(path))
 			{
 				XmlDocument xmlDoc = new XmlDocument();
@@ -64,11 +62,11 @@ namespace PictureSetViewLite
 						item.command = xe.GetAttribute("command");
 						item.param = xe.GetAttribute("param");
 						item.encoding = xe.GetAttribute("encoding");
-						l.Add(item);
+						items.Add(item);
 					}
 				}
 			}
-			return l;
+			return items;
 		}
 	}
 
@@ -82,17 +80,17 @@ namespace PictureSetViewLite
 	{
 		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
-		private List<FileItem> FileItemListInstance = new List<FileItem>();
+		private List<FileItem> fileItemList = new List<FileItem>();
 		public List<FileItem> FileItemList
 		{
 			set
 			{
-				FileItemListInstance = value;
+				fileItemList = value;
 				// This throws if nothing has subscribed, since PropertyChanged is not checked for
 				// null.
 				this.PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("FileItemList"));
 			}
-			get { return FileItemListInstance; }
+			get { return fileItemList; }
 		}
 		public List<FilesScriptItem> FilesScriptList { get; set; }
 

@@ -127,13 +127,13 @@ namespace PictureSetViewLite
 			int page = 0;
 			Object msg = null;
 			while ((msg = act.Receive()) != null) {
-				PageMessage msg1 = (PageMessage)msg;
-				switch (msg1.method) {
+				PageMessage req = (PageMessage)msg;
+				switch (req.method) {
 				case PageMessage.Method.GET:
 					act.Reply(page);
 					break;
 				case PageMessage.Method.SET:
-					page = msg1.page;
+					page = req.page;
 					break;
 				}
 			}
